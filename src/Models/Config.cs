@@ -1,4 +1,3 @@
-using CommonUtil;
 using DataBridge.DbProcess;
 
 namespace DataBridge.Models

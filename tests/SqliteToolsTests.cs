@@ -1,0 +1,51 @@
+using DataBridge.DbProcess;
+using DataBridge.Models;
+using System;
+using System.IO;
+using Xunit;
+
+namespace DataBridge.Tests
+{
+    public class SqliteToolsTests : IDisposable
+    {
+        readonly string path = Path.GetTempFileName();
+
+        public SqliteToolsTests()
+        {
+            SqliteTools.Init(path);
+            SqliteTools.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DbProcess", "LogMessage.sql")));
+        }
+
+        public void Dispose()
+        {
+            SqliteTools.Close();
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void LogMessageInsertUpdateDelete()
+        {
+            Assert.True(new LogMessage("开始", Models.Enum.ExceptionLevel.Warning) { taskId = "t1" }.Insert());
+            var row = SqliteTools.GetDataTable("select * from LogMessage").Rows[0];
+            Assert.Equal("开始", row["description"]);
+            Assert.Equal("Warning", row["level"]);
+
+            var log = new LogMessage("结束") { id = Convert.ToInt32(row["id"]), taskId = "t1" };
+            Assert.True(log.Update());
+            Assert.Equal("结束", SqliteTools.GetDataTable("select description from LogMessage where taskId = @t", new System.Data.SQLite.SQLiteParameter("@t", "t1")).Rows[0][0]);
+
+            Assert.True(log.Delte());
+            Assert.Equal(0, SqliteTools.GetDataTable("select * from LogMessage").Rows.Count);
+        }
+
+        [Fact]
+        public void TableAndViewExist()
+        {
+            SqliteTools.ExecuteNonQuery("create view LogView as select description from LogMessage");
+            Assert.True(SqliteTools.TableExist("LogMessage"));
+            Assert.False(SqliteTools.TableExist("LogView"));
+            Assert.True(SqliteTools.ViewExist("LogView"));
+            Assert.False(SqliteTools.ViewExist("LogMessage"));
+        }
+    }
+}
