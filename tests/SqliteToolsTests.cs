@@ -1,5 +1,6 @@
 using DataBridge.DbProcess;
 using DataBridge.Models;
+using DataBridge.TaskFailed;
 using System;
 using System.IO;
 using Xunit;
@@ -36,6 +37,17 @@ namespace DataBridge.Tests
 
             Assert.True(log.Delte());
             Assert.Equal(0, SqliteTools.GetDataTable("select * from LogMessage").Rows.Count);
+        }
+
+        [Fact]
+        public void ExecuteReaderFillsOnlyReturnedColumns()
+        {
+            new LogMessage("拷贝失败", Models.Enum.ExceptionLevel.Error).Insert();
+            var info = SqliteTools.ExecuteReader<TaskFailedInfo>("select description, level as taskId from LogMessage")[0];
+            Assert.Equal("拷贝失败", info.description);
+            Assert.Equal("Error", info.taskId);
+            Assert.Equal("1", info.level);
+            Assert.Null(info.fileFolder);
         }
 
         [Fact]

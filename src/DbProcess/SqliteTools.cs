@@ -438,8 +438,9 @@ namespace DataBridge.DbProcess
         {
             // columnName is placed into a DataView filter expression, so it must not contain
             // quotes.
-            dr.GetSchemaTable().DefaultView.RowFilter = "ColumnName= '" + columnName + "'";
-            return (dr.GetSchemaTable().DefaultView.Count > 0);
+            DataView schema = dr.GetSchemaTable().DefaultView;
+            schema.RowFilter = "ColumnName= '" + columnName + "'";
+            return (schema.Count > 0);
         }
 
         /// <summary>
