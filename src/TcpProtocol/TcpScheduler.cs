@@ -63,7 +63,10 @@ namespace DataBridge.TcpProtocol
                             while (!isExit)
                             {
                                 byte[] buffer = new byte[8192];//读取缓冲区
-                                await stream.ReadAsync(buffer, 0, buffer.Length);
+                                int read = await stream.ReadAsync(buffer, 0, buffer.Length);
+                                if (read == 0)
+                                    throw new SocketException((int)SocketError.ConnectionReset);
+                                Array.Resize(ref buffer, read);
                                 DataPack dp = DataPack.FromBytes(buffer);//从socket缓冲区读取的字节数组转换为DataPack
                                 if (dp != null)
                                 {
@@ -76,7 +79,7 @@ namespace DataBridge.TcpProtocol
                         catch(Exception ex)
                         {
                             Console.WriteLine("终端断开连接{0}",remoteIP);
-                            OnTcpDisconnected.Invoke(remoteIP);
+                            OnTcpDisconnected?.Invoke(remoteIP);
                             UnConnect(remoteIP);
                         }
                     });  
@@ -121,9 +124,12 @@ namespace DataBridge.TcpProtocol
         public void Close()
         {
             isExit = true;
+            _listener.Stop();
             Thread.Sleep(1000);
-            foreach (var client in tcpClients.ToArray())
-                UnConnect(client.Client.RemoteEndPoint);
+            var clients = tcpClients.ToArray();
+            tcpClients.Clear();
+            foreach (var client in clients)
+                client.Close();
         }
         ~TcpScheduler()
         {
@@ -149,7 +155,7 @@ namespace DataBridge.TcpProtocol
         /// <param name="ip"></param>
         public void UnConnect(EndPoint ip)
         {
-            var index = tcpClients.FindIndex(c => c.Client.RemoteEndPoint == ip);
+            var index = tcpClients.FindIndex(c => Equals(c.Client.RemoteEndPoint, ip));
             if (index == -1)
                 return;
             tcpClients[index].Close();

@@ -41,8 +41,6 @@ namespace DataBridge.TcpProtocol
 
         public void Start()
         {
-            var stream = _client.GetStream();
-
 
 
 
@@ -55,7 +53,10 @@ namespace DataBridge.TcpProtocol
                     try
                     {
                         byte[] buffer = new byte[8192];//读取缓冲区
-                        await stream.ReadAsync(buffer, 0, buffer.Length);
+                        int read = await _client.GetStream().ReadAsync(buffer, 0, buffer.Length);
+                        if (read == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        Array.Resize(ref buffer, read);
                         DataPack dp = DataPack.FromBytes(buffer);//将读取的字节转换为数据（dp）保存
                         if (dp != null)
                         {
@@ -70,6 +71,8 @@ namespace DataBridge.TcpProtocol
                     }
                     catch(Exception ex)
                     {
+                        if (isExit)
+                            break;
                         Console.WriteLine("调度器掉线，无法连接，终端已捕获该异常，尝试自动重连,错误{0}", ex.ToString());
                         try
                         {
@@ -78,7 +81,13 @@ namespace DataBridge.TcpProtocol
                         catch (Exception e)
                         {
                             _client.Close();
-                            _client = new TcpClient(Ip, Port);
+                            try
+                            {
+                                _client = new TcpClient(Ip, Port);
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                         await Task.Delay(1000);
                     }
@@ -89,18 +98,18 @@ namespace DataBridge.TcpProtocol
             //开启一个异步线程B，用于读取待发送消息并转为字节流发送
             Task.Run(async () =>  //task  创建一个异步线程  发送消息socket
             {
-                try
+                while (!isExit)
                 {
-                    while (!isExit)
+                    try
                     {
                         if (queue.TryDequeue(out DataPack dp))
-                            await stream.WriteAsync(dp.Bytes.ToArray(), 0, dp.Bytes.Count);//将要发送的数据转为字节数组
-                        await Task.Delay(1000);//等待1s
+                            await _client.GetStream().WriteAsync(dp.Bytes.ToArray(), 0, dp.Bytes.Count);//将要发送的数据转为字节数组
                     }
-                }
-                catch(Exception ex)
-                {
-                    Console.WriteLine("发送数据{0}", ex.ToString());
+                    catch(Exception ex)
+                    {
+                        Console.WriteLine("发送数据{0}", ex.ToString());
+                    }
+                    await Task.Delay(1000);//等待1s
                 }
         
             });
