@@ -132,7 +132,14 @@ namespace DataBridge.TcpProtocol
         }
         ~TcpTerminal()
         {
-            Close();
+            // 进程退出时Mono可能已清空字段，终结器不得抛出异常
+            try
+            {
+                Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
