@@ -392,8 +392,7 @@ namespace DataBridge.DbProcess
             StringBuilder sb = new StringBuilder("DELETE FROM " + t.Name + " WHERE ");
             foreach (PropertyInfo p in ps)
             {
-                // Deletes filter on UpdateWhere; DeleteWhere is not read here.
-                UpdateWhereAttribute dwAttr = p.GetCustomAttribute<UpdateWhereAttribute>();
+                DeleteWhereAttribute dwAttr = p.GetCustomAttribute<DeleteWhereAttribute>();
                 if (dwAttr == null)
                 {
                     continue;
