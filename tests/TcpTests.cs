@@ -13,7 +13,7 @@ namespace DataBridge.Tests
     public class TcpTests
     {
         const string HeartbeatJson = "{\"key\":\"k1\",\"state\":1}";
-        static readonly Dictionary<string, object> Task = new Dictionary<string, object> { ["collectorId"] = "c1", ["taskId"] = "t1", ["patientId"] = "p1" };
+        static readonly Dictionary<string, object> CollectTask = new Dictionary<string, object> { ["collectorId"] = "c1", ["taskId"] = "t1", ["patientId"] = "p1" };
 
         readonly BlockingCollection<DataPack> atScheduler = new BlockingCollection<DataPack>(), atTerminal = new BlockingCollection<DataPack>();
         readonly BlockingCollection<IPEndPoint> connected = new BlockingCollection<IPEndPoint>(), disconnected = new BlockingCollection<IPEndPoint>();
@@ -72,8 +72,8 @@ namespace DataBridge.Tests
             Assert.Equal(sent[0].Bytes, dp.Bytes);
             Assert.Equal(HeartbeatJson, dp.GetValue(0) as string);
 
-            scheduler.SendDataPack(InterfaceAnalysis.BuildDataPacks("下发采集任务", Task, dp.RemoteIP));
-            Assert.Equal(Task, InterfaceAnalysis.GetDataPackDatas(Take(atTerminal)));
+            scheduler.SendDataPack(InterfaceAnalysis.BuildDataPacks("下发采集任务", CollectTask, dp.RemoteIP));
+            Assert.Equal(CollectTask, InterfaceAnalysis.GetDataPackDatas(Take(atTerminal)));
         }
 
         [Fact]
