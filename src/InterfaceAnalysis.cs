@@ -1,5 +1,6 @@
 using DataBridge.TcpProtocol.Models;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -118,7 +119,7 @@ namespace DataBridge
                     else
                         return false;
                 }
-                if (INTFs.Count < func)
+                if (INTFs.Count <= func)
                     Console.WriteLine("非法数据包：不能解析为Tcp接口");
                 var intf = INTFs[func];
                 return intf.ParametersName.Intersect(datas.Keys).Count() != intf.ParametersName.Count;
@@ -164,7 +165,7 @@ namespace DataBridge
                     if (intf.Type != 1)
                     {
                         var data = InterfaceAnalysis.GetDataPackDatas_String(dp);  //data接收包参数Dictionay）
-                        string jsonData = CommonUtils.Common.JsonUtils.ToJSON(data).Replace("\\\"", "\"").Replace("\"{", "{").Replace("}\"", "}").Replace("\"\"", "\"").Replace("\"[", "[").Replace("]\"", "]");  //将包转为json数据
+                        string jsonData = CommonUtils.Common.JsonUtils.ToJSON(data.ToDictionary(kv => kv.Key, kv => kv.Value != null && kv.Value.Length > 0 && "\"{[".IndexOf(kv.Value[0]) >= 0 ? new JRaw(kv.Value) : (object)kv.Value));  //将包转为json数据
                         dd = jsonData;
                         result = await CommonUtils.Common.NetUtils.HttpRequest(intf.Url, jsonData, intf.Type != 1, null);
                     }
@@ -201,7 +202,7 @@ namespace DataBridge
 
         public static List<DataPack> BuildDataPacks(int func, Dictionary<string, object> datas, IPEndPoint ip = null)
         {
-            if (INTFs.Count < func)
+            if (INTFs.Count <= func)
                 Console.WriteLine("非法数据包：不能解析为Tcp接口()");
             var intf = INTFs[func];
             if (InterfaceAnalysis.IsParameterCorrect(func, datas) == true)
@@ -226,7 +227,7 @@ namespace DataBridge
             var func = InterfaceAnalysis.GetINTFIndex(name);
             if (func == -1)
                 Console.WriteLine("执行操作时出错：配置中找不到对应名称（" + name + "）的接口。");
-            if (INTFs.Count < func)
+            if (INTFs.Count <= func)
                 Console.WriteLine("非法数据包：不能解析为Tcp接口()");
             var paraList = new List<object>();
             paraList.Add(json);

@@ -1,5 +1,8 @@
 using DataBridge.Models;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DataBridge.Tests
@@ -52,6 +55,26 @@ namespace DataBridge.Tests
                 AppDomain.Unload(domain);
                 server.Unregister();
             }
+        }
+
+        [Fact]
+        public void ConcurrentSendsAndGetsLoseNothing()
+        {
+            var obj = new EchoIPCObject();
+            var sending = Task.Run(() => Parallel.For(0, 20000, i => obj.SendToClient(new IPCTransObj("f", i.ToString()))));
+            var getting = Enumerable.Range(0, 4).Select(_ => Task.Run(() =>
+            {
+                var got = new List<string>();
+                for (bool done = false; ; done = sending.IsCompleted)
+                {
+                    var data = obj.GetData();
+                    if (data != null)
+                        got.Add(data.jsonData);
+                    else if (done)
+                        return got;
+                }
+            })).ToArray();
+            Assert.Equal(Enumerable.Range(0, 20000).Select(i => i.ToString()).OrderBy(i => i), getting.SelectMany(t => t.Result).OrderBy(i => i));
         }
     }
 }

@@ -44,6 +44,12 @@ namespace DataBridge.Tests
                 Assert.Equal(json, File.ReadAllText("D:/JSFile/采集器心跳数据.txt"));
                 var tcpOnly = InterfaceAnalysis.BuildDataPacks(TaskName, new Dictionary<string, object> { ["collectorId"] = "c", ["taskId"] = "t", ["patientId"] = "p" });
                 Assert.Null(await InterfaceAnalysis.HttpRequest(tcpOnly[0]));
+
+                if (InterfaceAnalysis.GetINTFIndex("上传采集结果") == -1)
+                    InterfaceAnalysis.INTFs.Add(new INTF { Name = "上传采集结果", Url = InterfaceAnalysis.INTFs[0].Url, ParametersName = new List<string> { "note", "task" } });
+                var values = new Dictionary<string, object> { ["note"] = "", ["task"] = new { name = "x\"{y}", empty = "" } };
+                answer = await InterfaceAnalysis.HttpRequest(InterfaceAnalysis.BuildDataPacks("上传采集结果", values)[0]);
+                Assert.Equal(JsonConvert.SerializeObject(values), (string)JsonConvert.DeserializeObject<dynamic>(answer).received);
             }
             finally
             {

@@ -7,6 +7,15 @@ using Xunit;
 
 namespace DataBridge.Tests
 {
+    public class Reading : SqliteModel
+    {
+        [UpdateWhere, DeleteWhere]
+        public string station { get; set; }
+        [UpdateWhere, DeleteWhere]
+        public DateTime takenAt { get; set; }
+        public string value { get; set; }
+    }
+
     public class SqliteToolsTests : IDisposable
     {
         readonly string path = Path.GetTempFileName();
@@ -37,6 +46,21 @@ namespace DataBridge.Tests
 
             Assert.True(log.Delte());
             Assert.Equal(0, SqliteTools.GetDataTable("select * from LogMessage").Rows.Count);
+        }
+
+        [Fact]
+        public void NullValuesAndSeveralWhereProperties()
+        {
+            SqliteTools.ExecuteNonQuery("create table Reading (id INTEGER PRIMARY KEY AUTOINCREMENT, station TEXT, takenAt TEXT, value TEXT)");
+            var takenAt = new DateTime(2026, 12, 14, 8, 30, 0);
+            Assert.True(new Reading { takenAt = takenAt, value = "1" }.Insert());
+            Assert.Equal(DBNull.Value, SqliteTools.GetDataTable("select station from Reading").Rows[0][0]);
+
+            var reading = new Reading { takenAt = takenAt, value = "2" };
+            Assert.True(reading.Update());
+            Assert.Equal("2", SqliteTools.GetDataTable("select value from Reading").Rows[0][0]);
+            Assert.True(reading.Delte());
+            Assert.Equal(0, SqliteTools.GetDataTable("select * from Reading").Rows.Count);
         }
 
         [Fact]

@@ -99,6 +99,37 @@ namespace DataBridge.Tests
             Assert.Equal(terminalIP, Take(disconnected));
             Assert.False(atScheduler.TryTake(out _, 1500));
             Assert.False(connected.TryTake(out _, 0));
+            Assert.Throws<KeyNotFoundException>(() => scheduler.SendDataPack(InterfaceAnalysis.BuildDataPacks("下发采集任务", CollectTask, terminalIP)));
+            scheduler.Close();
+        }
+
+        [Fact]
+        public void TaskSentOnConnectArrives()
+        {
+            int port = FreePort();
+            var scheduler = StartScheduler(port);
+            scheduler.OnTcpConnected = ip => scheduler.SendDataPack(InterfaceAnalysis.BuildDataPacks("下发采集任务", CollectTask, ip));
+            var terminal = StartTerminal(port);
+            Assert.Equal(CollectTask, InterfaceAnalysis.GetDataPackDatas(Take(atTerminal)));
+            terminal.Close();
+            scheduler.Close();
+        }
+
+        [Fact]
+        public void SplitTaskIsRebuiltEachTimeItArrives()
+        {
+            int port = FreePort();
+            var scheduler = StartScheduler(port);
+            var terminal = StartTerminal(port);
+            var task = new Dictionary<string, object>(CollectTask) { ["patientId"] = new string('p', 9000) };
+            var frames = InterfaceAnalysis.BuildDataPacks("下发采集任务", task);
+            Assert.Equal(2, frames.Count);
+            for (int i = 0; i < 2; i++)
+                frames.ForEach(terminal.DataPackrocess);
+
+            Assert.Equal(task, InterfaceAnalysis.GetDataPackDatas(Take(atTerminal, 0)));
+            Assert.Equal(task, InterfaceAnalysis.GetDataPackDatas(Take(atTerminal, 0)));
+            terminal.Close();
             scheduler.Close();
         }
 

@@ -77,8 +77,8 @@ namespace DataBridge.DbProcess
         /// <param name="dt">时间点</param>
         public static string DateCompare(DateTime dt)
         {
-            // Only the date part is used, so comparisons built with this ignore time of day.
-            return string.Format("CAST(strftime('%s', '{0:yyyy-MM-dd}') AS integer) ", dt);
+            // Uses the stored format, so the time of day counts as it does for the column.
+            return string.Format("CAST(strftime('%s', '{0}') AS integer) ", dt.ToString(DateFormat));
         }
         /// <summary>
         /// 将datetime转换为秒
@@ -290,8 +290,7 @@ namespace DataBridge.DbProcess
             foreach (var kv in keyValues)
             {
                 sb.Append("@" + kv.Key + ",");
-                // A null property becomes the text "NULL", not SQL NULL.
-                parameters.Add(new SQLiteParameter("@" + kv.Key, kv.Value ?? "NULL"));
+                parameters.Add(new SQLiteParameter("@" + kv.Key, (object)kv.Value ?? DBNull.Value));
             }
             sb.Remove(sb.Length - 1, 1);
             sb.Append(')');
@@ -340,6 +339,7 @@ namespace DataBridge.DbProcess
             }
             sb.Remove(sb.Length - 1, 1);
             sb.Append(" WHERE 1=1 AND ");
+            int whereStart = sb.Length;
             foreach (PropertyInfo p in ps)
             {
                 UpdateWhereAttribute uwAttr = p.GetCustomAttribute<UpdateWhereAttribute>();
@@ -350,9 +350,8 @@ namespace DataBridge.DbProcess
 
                 object itemObj = p.GetValue(model);
                 // Properties still at their type's default, such as id 0, are dropped from the
-                // WHERE clause. A null reference value makes this line throw before the null
-                // branch below is reached.
-                if (itemObj.Equals(GetDefaultValue(itemObj.GetType()))) continue;
+                // WHERE clause; a null reference value is matched with "Is NULL" below.
+                if (itemObj != null && itemObj.Equals(GetDefaultValue(itemObj.GetType()))) continue;
                 if (p.PropertyType == typeof(DateTime))
                     sb.Append(DateCompare(p.Name) + " ");
                 else
@@ -372,11 +371,12 @@ namespace DataBridge.DbProcess
                     }
                 }
 
-                // Conditions are joined with commas, not AND, so more than one active WHERE
-                // property produces invalid SQL; only id carries the attribute in SqliteModel.
-                sb.Append(',');
+                sb.Append(" AND ");
             }
-            sb.Remove(sb.Length - 1, 1);
+            // With no active condition nothing is updated.
+            if (sb.Length == whereStart)
+                return false;
+            sb.Remove(sb.Length - 5, 5);
             return ExecuteNonQuery(sb.ToString(), parameters.ToArray()) == 1;
         }
         /// <summary>
@@ -390,6 +390,7 @@ namespace DataBridge.DbProcess
             PropertyInfo[] ps = t.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             List<SQLiteParameter> parameters = new List<SQLiteParameter>();
             StringBuilder sb = new StringBuilder("DELETE FROM " + t.Name + " WHERE ");
+            int whereStart = sb.Length;
             foreach (PropertyInfo p in ps)
             {
                 DeleteWhereAttribute dwAttr = p.GetCustomAttribute<DeleteWhereAttribute>();
@@ -399,7 +400,7 @@ namespace DataBridge.DbProcess
                 }
 
                 var value = p.GetValue(model);
-                if (value.Equals(GetDefaultValue(value.GetType()))) continue;
+                if (value != null && value.Equals(GetDefaultValue(value.GetType()))) continue;
                 if (p.PropertyType == typeof(DateTime))
                     sb.Append(DateCompare(p.Name) + " ");
                 else
@@ -419,11 +420,13 @@ namespace DataBridge.DbProcess
                     }
                 }
 
-                sb.Append(',');
+                sb.Append(" AND ");
             }
-            sb.Remove(sb.Length - 1, 1);
-            // Success means exactly one row was deleted; with no active condition the statement
-            // ends at "WHERE" and fails.
+            // Success means exactly one row was deleted; with no active condition nothing is
+            // deleted.
+            if (sb.Length == whereStart)
+                return false;
+            sb.Remove(sb.Length - 5, 5);
             return ExecuteNonQuery(sb.ToString(), parameters.ToArray()) == 1;
         }
         #endregion

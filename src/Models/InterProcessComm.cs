@@ -16,8 +16,8 @@ namespace DataBridge.Models
         }
 
         /// <summary>
-        /// volatile only covers the field reference; Queue itself is not thread-safe, so concurrent
-        /// Enqueue/Dequeue through remoting needs outside locking.
+        /// volatile only covers the field reference; Queue itself is not thread-safe, so SendToClient
+        /// and GetData lock it against concurrent remoting calls.
         /// </summary>
         protected volatile System.Collections.Generic.Queue<IPCTransObj> Datas = new System.Collections.Generic.Queue<IPCTransObj>();
 
@@ -32,7 +32,8 @@ namespace DataBridge.Models
         /// <param name="obj"></param>
         public void SendToClient(IPCTransObj obj)
         {
-            Datas.Enqueue(obj);
+            lock (Datas)
+                Datas.Enqueue(obj);
         }
 
         /// <summary>
@@ -42,8 +43,11 @@ namespace DataBridge.Models
         public IPCTransObj GetData()
         {
             // Returns null when nothing is queued instead of blocking or throwing.
-            if (this.Datas.Count == 0) return null;
-            else return this.Datas.Dequeue();
+            lock (this.Datas)
+            {
+                if (this.Datas.Count == 0) return null;
+                else return this.Datas.Dequeue();
+            }
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace DataBridge.TcpProtocol
         int _listenPort;
         const int TIMEOUT = 20000;
         TcpListener _listener;
-        Dictionary<IPEndPoint, ConcurrentQueue<DataPack>> queues;
+        ConcurrentDictionary<IPEndPoint, ConcurrentQueue<DataPack>> queues;
         List<TcpClient> tcpClients;
 
         public Action<IPEndPoint> OnTcpConnected;
@@ -33,7 +33,7 @@ namespace DataBridge.TcpProtocol
             IPAddress address = IPAddress.Parse(ip);
             _listener = new TcpListener(address, listenPort);
             tcpClients = new List<TcpClient>();
-            queues = new Dictionary<IPEndPoint, ConcurrentQueue<DataPack>>();
+            queues = new ConcurrentDictionary<IPEndPoint, ConcurrentQueue<DataPack>>();
         }
 
         public void Start()
@@ -53,7 +53,10 @@ namespace DataBridge.TcpProtocol
                     var stream = tcpClient.GetStream();
                     stream.ReadTimeout = TIMEOUT;
                     stream.WriteTimeout = TIMEOUT;
-                    tcpClients.Add(tcpClient);
+                    lock (tcpClients)
+                        tcpClients.Add(tcpClient);
+                    ConcurrentQueue<DataPack> queue = new ConcurrentQueue<DataPack>();
+                    queues[remoteIP] = queue;
 
                     //启动两个线程A，B。A线程读取socket的内容并回调，B线程发送socket消息
                     Task.Run(async () => 
@@ -90,9 +93,7 @@ namespace DataBridge.TcpProtocol
                         try
                         {
 
-                            ConcurrentQueue<DataPack> queue = new ConcurrentQueue<DataPack>();
-                            queues.Add(remoteIP, queue);
-                            while (!isExit)
+                            while (!isExit && tcpClient.Connected)
                             {
                                 if (queue.TryDequeue(out DataPack dp))
                                     await stream.WriteAsync(dp.Bytes.ToArray(), 0, dp.Bytes.Count);
@@ -103,6 +104,7 @@ namespace DataBridge.TcpProtocol
                         {
                             Console.WriteLine("发送数据线程报错{0}", ex.ToString());
                         }
+                        queues.TryRemove(remoteIP, out _);
                     });
 
 
@@ -126,8 +128,12 @@ namespace DataBridge.TcpProtocol
             isExit = true;
             _listener.Stop();
             Thread.Sleep(1000);
-            var clients = tcpClients.ToArray();
-            tcpClients.Clear();
+            TcpClient[] clients;
+            lock (tcpClients)
+            {
+                clients = tcpClients.ToArray();
+                tcpClients.Clear();
+            }
             foreach (var client in clients)
                 client.Close();
         }
@@ -162,11 +168,14 @@ namespace DataBridge.TcpProtocol
         /// <param name="ip"></param>
         public void UnConnect(EndPoint ip)
         {
-            var index = tcpClients.FindIndex(c => Equals(c.Client.RemoteEndPoint, ip));
-            if (index == -1)
-                return;
-            tcpClients[index].Close();
-            tcpClients.RemoveAt(index);
+            lock (tcpClients)
+            {
+                var index = tcpClients.FindIndex(c => Equals(c.Client.RemoteEndPoint, ip));
+                if (index == -1)
+                    return;
+                tcpClients[index].Close();
+                tcpClients.RemoveAt(index);
+            }
         }
     }
 }

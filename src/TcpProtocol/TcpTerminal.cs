@@ -223,8 +223,10 @@ namespace DataBridge.TcpProtocol
 
                         if (r.TotalPackage == r.Dps.Count)
                         {
+                            RebuildDatas.Remove(r);
                             var d = DataPack.FromDataPacks(r.Dps);
                             this.dataPacks.Enqueue(d);
+                            OnDataReceived?.Invoke(d);
                         }
 
                     }

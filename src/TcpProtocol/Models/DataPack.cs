@@ -200,9 +200,8 @@ namespace DataBridge.TcpProtocol.Models
                     datas[i++] = dps[cur].Data[j];
             }
 
-            // The merged pack is built with its arguments in this order, so the original Sn is
-            // stored in PackageIndex and TotalPackage is 0.
-            return new DataPack(dps[0].FuncIndex, 0x01, 0x00, dps[0].Sn, datas);
+            // The merged pack keeps the original Sn and is one whole pack: total 1, index 0.
+            return new DataPack(dps[0].FuncIndex, dps[0].Sn, 0x01, 0x00, datas);
         }
         /// <summary>
         /// 通过字节流生成一段数据包，可以通过这个方法解包
@@ -245,9 +244,9 @@ namespace DataBridge.TcpProtocol.Models
         /// <returns></returns>
         public static List<DataPack> Packaging(byte iFunc, byte[] data, IPEndPoint ip = null)
         {
-            // The counter advances by the payload length and wraps at 256, so all frames of one
+            // The counter advances by one a message and wraps at 256, so all frames of one
             // message share the same Sn.
-            SnCount += (byte)data.Length;
+            SnCount++;
             List<DataPack> datas = new List<DataPack>();
             int packLen = PACK_MAX_LEN - 7;
             // An empty payload still produces one header-only frame with total and index both 0.
