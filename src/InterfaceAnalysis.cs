@@ -120,7 +120,10 @@ namespace DataBridge
                         return false;
                 }
                 if (INTFs.Count <= func)
+                {
                     Console.WriteLine("非法数据包：不能解析为Tcp接口");
+                    return true;
+                }
                 var intf = INTFs[func];
                 return intf.ParametersName.Intersect(datas.Keys).Count() != intf.ParametersName.Count;
             }
@@ -187,7 +190,14 @@ namespace DataBridge
                 //如果发送采集器心跳数据，将发送数据写入到本地txt文件中
                 if(intf.Name== "上传采集器心跳数据")
                 {
-                    File.WriteAllText(@"D://JSFile//采集器心跳数据.txt", dd);
+                    try
+                    {
+                        File.WriteAllText(@"D://JSFile//采集器心跳数据.txt", dd);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
                 }
 
                 return result;

@@ -102,7 +102,7 @@ namespace DataBridge.DbProcess
         /// </returns>
         public static int ExecuteNonQuery(string sql)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             return cmd.ExecuteNonQuery();
         }
@@ -115,7 +115,7 @@ namespace DataBridge.DbProcess
         /// <returns>执行后收影响的行数</returns>
         private static int ExecuteNonQuery(string sql, SQLiteParameter[] parameters)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             cmd.Parameters.AddRange(parameters);
             return cmd.ExecuteNonQuery();
@@ -133,7 +133,7 @@ namespace DataBridge.DbProcess
         /// </returns>
         public static SQLiteDataReader ExecuteReader(string sql)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             return cmd.ExecuteReader();
         }
@@ -147,7 +147,7 @@ namespace DataBridge.DbProcess
             SQLiteDataReader reader = null;
             try
             {
-                SQLiteCommand cmd = new SQLiteCommand(db);
+                using SQLiteCommand cmd = new SQLiteCommand(db);
                 cmd.CommandText = sql;
                 reader = cmd.ExecuteReader();
                 List<T> result = new List<T>();
@@ -189,14 +189,14 @@ namespace DataBridge.DbProcess
         /// <returns>操作成功返回影响的行数，出现错误情况返回-1</returns>
         public static DataTable GetDataTable(string sqlString, params SQLiteParameter[] parameters)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sqlString;
             foreach (SQLiteParameter para in parameters)
             {
                 cmd.Parameters.Add(para);
             }
             DataSet ds = new DataSet();
-            SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
+            using SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
             adapter.Fill(ds);
             // Only the first result set is returned.
             return ds.Tables[0];
@@ -208,7 +208,7 @@ namespace DataBridge.DbProcess
         /// <returns></returns>
         public static object ExecuteScalar(string sql)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             return cmd.ExecuteScalar();
         }
@@ -221,7 +221,7 @@ namespace DataBridge.DbProcess
         /// <returns></returns>
         private static object ExecuteScalar(string sql, SQLiteParameter[] parameters)
         {
-            SQLiteCommand cmd = new SQLiteCommand(db);
+            using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             cmd.Parameters.AddRange(parameters);
             return cmd.ExecuteScalar();
