@@ -133,6 +133,8 @@ namespace DataBridge.DbProcess
         /// </returns>
         public static SQLiteDataReader ExecuteReader(string sql)
         {
+            // While the returned reader is open, disposing the command leaves it to the reader, which
+            // disposes it when closed.
             using SQLiteCommand cmd = new SQLiteCommand(db);
             cmd.CommandText = sql;
             return cmd.ExecuteReader();
