@@ -65,7 +65,7 @@ namespace DataBridge.TcpProtocol
                         {
                             while (!isExit)
                             {
-                                byte[] buffer = new byte[8192];//读取缓冲区
+                                byte[] buffer = new byte[DataPack.PACK_MAX_LEN];//读取缓冲区
                                 int read = await stream.ReadAsync(buffer, 0, buffer.Length);
                                 if (read == 0)
                                     throw new SocketException((int)SocketError.ConnectionReset);

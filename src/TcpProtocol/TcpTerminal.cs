@@ -52,7 +52,7 @@ namespace DataBridge.TcpProtocol
                 {
                     try
                     {
-                        byte[] buffer = new byte[8192];//读取缓冲区
+                        byte[] buffer = new byte[DataPack.PACK_MAX_LEN];//读取缓冲区
                         int read = await _client.GetStream().ReadAsync(buffer, 0, buffer.Length);
                         if (read == 0)
                             throw new SocketException((int)SocketError.ConnectionReset);
@@ -156,9 +156,7 @@ namespace DataBridge.TcpProtocol
                     {
                         await Task.Delay(1000);
                     }
-#pragma warning disable CS0618 // 类型或成员已过时
-                    var dp = DataBridge.TcpProtocol.Models.DataPack.Packaging(254, new byte[0]) [0];
-#pragma warning restore CS0618 // 类型或成员已过时
+                    var dp = DataPack.Packaging((byte)SpecialFuncEnum.心跳, new byte[0])[0];
                     queue.Enqueue(dp);
                 }
             }

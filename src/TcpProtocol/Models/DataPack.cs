@@ -248,7 +248,7 @@ namespace DataBridge.TcpProtocol.Models
             // message share the same Sn.
             SnCount++;
             List<DataPack> datas = new List<DataPack>();
-            int packLen = PACK_MAX_LEN - 7;
+            int packLen = PACK_MAX_LEN - HEAD_LEN;
             // An empty payload still produces one header-only frame with total and index both 0.
             if (data.Length == 0)
             {
