@@ -25,8 +25,7 @@ namespace DataBridge
 
         public T GetObject<T>(string objName)
         {
-            T obj = (T)Activator.GetObject(typeof(T), "ipc://" + PortName + "/" + objName);
-            return obj;
+            return (T)Activator.GetObject(typeof(T), "ipc://" + PortName + "/" + objName);
         }
 
         public void Unregister()

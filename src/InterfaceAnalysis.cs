@@ -220,8 +220,7 @@ namespace DataBridge
             var paraList = new List<object>();
             foreach (var p in intf.ParametersName)
                 paraList.Add(datas[p]);
-            var packs = DataPack.Packaging((byte)func, paraList, ip);
-            return packs;
+            return DataPack.Packaging((byte)func, paraList, ip);
         }
 
         public static List<DataPack> BuildDataPacks(string name, Dictionary<string, object> datas, IPEndPoint ip = null)
@@ -241,8 +240,7 @@ namespace DataBridge
                 Console.WriteLine("非法数据包：不能解析为Tcp接口()");
             var paraList = new List<object>();
             paraList.Add(json);
-            var packs = DataPack.Packaging((byte)func, paraList, ip);
-            return packs;
+            return DataPack.Packaging((byte)func, paraList, ip);
         }
     }
 }

@@ -267,7 +267,7 @@ namespace DataBridge.DbProcess
         public static bool Insert<T>(this T model) where T : SqliteModel
         {
             Type t = typeof(T);
-            PropertyInfo[] ps = t.GetProperties(System.Reflection.BindingFlags.Public | BindingFlags.Instance);
+            PropertyInfo[] ps = t.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             Dictionary<string, string> keyValues = new Dictionary<string, string>();
             foreach (PropertyInfo p in ps)
             {
@@ -308,7 +308,7 @@ namespace DataBridge.DbProcess
         public static bool Update<T>(this T model) where T : SqliteModel
         {
             Type t = typeof(T);
-            PropertyInfo[] ps = t.GetProperties(System.Reflection.BindingFlags.Public | BindingFlags.Instance);
+            PropertyInfo[] ps = t.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             List<SQLiteParameter> parameters = new List<SQLiteParameter>();
             StringBuilder sb = new StringBuilder("UPDATE " + t.Name + " SET ");
             foreach (PropertyInfo p in ps)

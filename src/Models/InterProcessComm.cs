@@ -19,7 +19,7 @@ namespace DataBridge.Models
         /// volatile only covers the field reference; Queue itself is not thread-safe, so SendToClient
         /// and GetData lock it against concurrent remoting calls.
         /// </summary>
-        protected volatile System.Collections.Generic.Queue<IPCTransObj> Datas = new System.Collections.Generic.Queue<IPCTransObj>();
+        protected volatile Queue<IPCTransObj> Datas = new Queue<IPCTransObj>();
 
         /// <summary>
         /// 数据是由客户端发送

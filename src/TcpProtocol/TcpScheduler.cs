@@ -157,7 +157,7 @@ namespace DataBridge.TcpProtocol
         {
             foreach (var dp in dps)
             {
-                queues[dp.RemoteIP].Enqueue((dp));
+                queues[dp.RemoteIP].Enqueue(dp);
             }
         }
 

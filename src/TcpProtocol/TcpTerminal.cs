@@ -176,7 +176,7 @@ namespace DataBridge.TcpProtocol
             try
             {
                 foreach (var dp in dps) 
-                    queue.Enqueue((dp));
+                    queue.Enqueue(dp);
             }
             catch (Exception ex)
             {

@@ -218,20 +218,19 @@ namespace DataBridge.TcpProtocol.Models
                 return null;
             }
             int len = buffer.Length;
-            byte[] datas = buffer.Take(len).ToArray();
             byte[] temp = new byte[len - HEAD_LEN];
 
-            Array.Copy(datas, HEAD_LEN, temp, 0, len - HEAD_LEN);
+            Array.Copy(buffer, HEAD_LEN, temp, 0, len - HEAD_LEN);
             // Big-endian decode of the 2-byte counts, matching the byte order written by the
             // constructor.
-            short totalPack = (short)((datas[2] << 8) + datas[3]);
-            short packIndex = (short)((datas[4] << 8) + datas[5]);
-            DataPack pack = new DataPack(datas[0], datas[1], totalPack, packIndex, temp);
+            short totalPack = (short)((buffer[2] << 8) + buffer[3]);
+            short packIndex = (short)((buffer[4] << 8) + buffer[5]);
+            DataPack pack = new DataPack(buffer[0], buffer[1], totalPack, packIndex, temp);
 
-            if (Verify(pack, datas[CHECK_SUM_INDEX]))
+            if (Verify(pack, buffer[CHECK_SUM_INDEX]))
             {
                 //正确数据包
-                pack.SetCheckSum(datas[CHECK_SUM_INDEX]);
+                pack.SetCheckSum(buffer[CHECK_SUM_INDEX]);
                 return pack;
             }
             return null;
