@@ -159,7 +159,7 @@ namespace DataBridge
             }
             INTF intf = InterfaceAnalysis.INTFs[dp.FuncIndex];
             
-            string dd = "";
+            string requestData = "";
             string result="";
             try
             {
@@ -169,13 +169,13 @@ namespace DataBridge
                     {
                         var data = InterfaceAnalysis.GetDataPackDatas_String(dp);  //data接收包参数Dictionay）
                         string jsonData = CommonUtils.Common.JsonUtils.ToJSON(data.ToDictionary(kv => kv.Key, kv => kv.Value != null && kv.Value.Length > 0 && "\"{[".IndexOf(kv.Value[0]) >= 0 ? new JRaw(kv.Value) : (object)kv.Value));  //将包转为json数据
-                        dd = jsonData;
+                        requestData = jsonData;
                         result = await CommonUtils.Common.NetUtils.HttpRequest(intf.Url, jsonData, intf.Type != 1, null);
                     }
                     else
                     {
                         Dictionary<string, object> data = InterfaceAnalysis.GetDataPackDatas(dp);
-                        dd = data.ToJSON();
+                        requestData = data.ToJSON();
                         result = await CommonUtils.Common.NetUtils.HttpRequest(intf.Url, data, intf.Type != 1, null);//接口地址url 和 要发送的数据data
                     }
                     Console.WriteLine("HTTP REQUESTED : " + result);
@@ -184,7 +184,7 @@ namespace DataBridge
                 {
                     //如果参数列表为空，就将DataPack中的第一个string作为json传过去
                     result = await CommonUtils.Common.NetUtils.HttpRequest(intf.Url, dp.GetValue(0) as string, intf.Type != 1, null);
-                    dd = dp.GetValue(0) as string;
+                    requestData = dp.GetValue(0) as string;
                     Console.WriteLine("HTTP REQUESTED : " + result);
                 } 
                 //如果发送采集器心跳数据，将发送数据写入到本地txt文件中
@@ -192,7 +192,7 @@ namespace DataBridge
                 {
                     try
                     {
-                        File.WriteAllText(@"D://JSFile//采集器心跳数据.txt", dd);
+                        File.WriteAllText(@"D://JSFile//采集器心跳数据.txt", requestData);
                     }
                     catch (Exception e)
                     {

@@ -98,8 +98,8 @@ namespace DataBridge.TcpProtocol.Models
         /// </summary>
         static DataPack()
         {
-            Random sn = new Random((int)DateTime.Now.Ticks);
-            SnCount = (byte)sn.Next(0, 256);
+            Random random = new Random((int)DateTime.Now.Ticks);
+            SnCount = (byte)random.Next(0, 256);
         }
         static byte SnCount;
 
@@ -175,11 +175,11 @@ namespace DataBridge.TcpProtocol.Models
         /// 校验数据包
         /// </summary>
         /// <param name="data">数据包</param>
-        /// <param name="checkSUm">包校验和</param>
+        /// <param name="checkSum">包校验和</param>
         /// <returns></returns>
-        private static bool Verify(DataPack data, byte checkSUm)
+        private static bool Verify(DataPack data, byte checkSum)
         {
-            return checkSUm == CheckSumming(data);
+            return checkSum == CheckSumming(data);
         }
 
 
